@@ -53,7 +53,7 @@ namespace ciph8000
 
             string[] wyr;
             string str = Application.ExecutablePath;
-            wyr = str.Split(new char[] { '\\' });
+            wyr = str.Split(new char[] { '\\', '/' });
             // When started as download.exe, a different file layout is used: export or import is
             // chosen by the argument count alone, and separator arguments are ignored.
             if (wyr[wyr.Length - 1] == "download.exe")
@@ -115,7 +115,7 @@ namespace ciph8000
         {
             if (WFMagDos)
             {
-                Produkty = "AXED\\cennik.txt";
+                Produkty = "AXED/cennik.txt";
                 Kody = "a";
             }
         }
@@ -246,13 +246,13 @@ namespace ciph8000
             {
                 if (Import)
                 {
-                    if (File.Exists("DCOLL\\mgr_a.txt")) if (!DeleteFile("DCOLL\\mgr_a.txt")) return false;
-                    if (!MoveFile("kody.txt", "DCOLL\\mgr_a.txt")) return false;
+                    if (File.Exists("DCOLL/mgr_a.txt")) if (!DeleteFile("DCOLL/mgr_a.txt")) return false;
+                    if (!MoveFile("kody.txt", "DCOLL/mgr_a.txt")) return false;
                 }
                 else
                 {
                     if (File.Exists("produkty.txt")) if (!DeleteFile("produkty.txt")) return false;
-                    if (!File.Exists("DCOLL\\mgs_a.txt"))
+                    if (!File.Exists("DCOLL/mgs_a.txt"))
                     {
                         MessageBox.Show("Brak pliku: DCOLL\\MGS_A.TXT z towarami !", Title, MessageBoxButtons.OK,
                             MessageBoxIcon.Hand);
@@ -260,7 +260,7 @@ namespace ciph8000
                     }
                     // The source file is moved, not copied, so every export consumes
                     // DCOLL\mgs_a.txt.
-                    if (!MoveFile("DCOLL\\mgs_a.txt", "produkty.txt")) return false;
+                    if (!MoveFile("DCOLL/mgs_a.txt", "produkty.txt")) return false;
                 }
             }
             Thread.Sleep(200);
@@ -1149,7 +1149,7 @@ namespace ciph8000
         private void MsgErr(string Msg)
         {
             string str = Application.ExecutablePath;
-            string[] wyr = str.Split(new char[] { '\\' });
+            string[] wyr = str.Split(new char[] { '\\', '/' });
             string name = wyr[wyr.Length - 1];
 
             if (IfVistaWin7())

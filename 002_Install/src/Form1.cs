@@ -153,6 +153,8 @@ namespace Install
         /// </summary>
         private void CopyFile(string FileName, string Label, int Size, int k1, int K) {
 
+              // After the user chose to stop, no further file is copied.
+              if (Break) return;
               F = FileName;
               LComment.Text = "Krok: " + Convert.ToString(k1) +"/"+Convert.ToString(K)+" - " + Label;
               LPercent.Text = "Krok: " + Convert.ToString(k1) + "/" + Convert.ToString(K);
@@ -257,6 +259,7 @@ namespace Install
                 CopyFile("sqlce.wce5.armv4i.cab", "SQL Server Compact 3.5 (3-plik)", CountSize, Krok, IloscKrok);
                 Krok++;
                 CopyFile(CABName, "Telnelix Kolektor CE", 100, Krok, IloscKrok);   
+                if (Break) return;
 
                 // The reset tool goes to the device root because it is started from there when a
                 // cold boot is chosen.

@@ -54,16 +54,19 @@ namespace Tests
         }
 
         [Fact]
-        public void Export_Demo_StopsAfter15Products()
+        public void Export_Demo_Takes15ProductsAnd20Multicodes()
         {
             using (Work w = new Work())
             {
                 w.Marker("produkty.start");
-                string txt = "";
+                string txt = "", multi = "";
                 for (int i = 1; i <= 16; i++) txt += i + "\tTowar\t1\t1\r\n";
+                for (int i = 1; i <= 21; i++) multi += "1\t" + i + "\r\n";
                 w.Write("produkty.txt", txt);
-                Assert.Equal(new[] { "Wersja DEMO pozwala na pracę tylko z 15-produktami!" }, w.Run("ciph8000", "/e"));
+                w.Write("wielokod.txt", multi);
+                Assert.Equal(new[] { "Wersja DEMO pozwala na pracę tylko z 15-produktami!", "Wersja DEMO pozwala na pracę tylko z 20-wielokodami!" }, w.Run("ciph8000", "/e"));
                 Assert.Equal(15, w.Rows("select * from produkty").Count);
+                Assert.Equal(20, w.Rows("select * from wielo_kody").Count);
             }
         }
 
@@ -185,6 +188,21 @@ namespace Tests
             }
         }
 
+        // DCOLL\mgs_a.txt stays, so a transfer can be run again from it.
+        [Fact]
+        public void Dcoll_ExportKeepsMgsAForTheNextTransfer()
+        {
+            using (Work w = new Work())
+            {
+                w.Write("DCOLL/mgs_a.txt", "111\tTowar\t1\t2\r\n");
+                w.Marker("produkty.start");
+                w.Run("ciph8000", "/e");
+                w.Marker("produkty.start");
+                Assert.Empty(w.Run("ciph8000", "/e"));
+                Assert.Equal("111\tTowar\t1\t2\r\n", w.Read("DCOLL/mgs_a.txt"));
+            }
+        }
+
         [Fact]
         public void DownloadExe_ExportsCennikAndImportsToA()
         {
@@ -195,7 +213,7 @@ namespace Tests
                 w.RunCopy("download.exe", "/e", "x");
                 Assert.Equal(new[] { "12|5901234567890|0|3.5|1" }, w.Rows("select * from produkty"));
 
-                w.Sql("insert into kody values ('5901234', 12, 1.5, 1); update konfig set cena_w_kodach = 1");
+                w.Sql("insert into kody values ('5901234', 12, 1.5, 1)");
                 w.Marker("kody.start");
                 w.RunCopy("download.exe", "/i");
                 Assert.Equal("d,5901234,12,y\r\n", w.Read("a"));

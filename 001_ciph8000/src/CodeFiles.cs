@@ -258,9 +258,9 @@ namespace ciph8000
                             MessageBoxIcon.Hand);
                         return false;
                     }
-                    // The source file is moved, not copied, so every export consumes
-                    // DCOLL\mgs_a.txt.
-                    if (!MoveFile("DCOLL/mgs_a.txt", "produkty.txt")) return false;
+                    // The source file is copied, so DCOLL\mgs_a.txt stays for a transfer that
+                    // has to be repeated.
+                    if (!CopyFile("DCOLL/mgs_a.txt", "produkty.txt")) return false;
                 }
             }
             Thread.Sleep(200);
@@ -882,9 +882,9 @@ namespace ciph8000
                     {
                         IsProd = true;
                         i++;
-                        // i is counted before the insert, so the loop stops when line 20 is read
-                        // and that line is not inserted.
-                        if (DRKonfig.GetInt32(38) == 1 && i > 19)// DEMO
+                        // i is counted before the insert, so the loop stops when line 21 is read,
+                        // after 20 lines were handled.
+                        if (DRKonfig.GetInt32(38) == 1 && i > 20)// DEMO
                         {
                             MessageBox.Show("Wersja DEMO pozwala na pracę tylko z 20-wielokodami!", "TELNELIX kolektor CE");
                             break;
@@ -964,11 +964,10 @@ namespace ciph8000
                 }
                 else
                 {
-                    // Drops the last three characters, which takes off the "\r\n" that WriteToTxt
-                    // appends plus one more character. Only the first two fields are kept, and
-                    // they are rebuilt as "d,<first>,<second>,y" with CRLF. For example,
-                    // "A\tB\t2.5\r\n" becomes "A\tB\t2." and then "d,A,B,y\r\n".
-                    Line = Line.Remove(Line.Length - 3);
+                    // Drops the "\r\n" that WriteToTxt appends. Only the first two fields are
+                    // kept, and they are rebuilt as "d,<first>,<second>,y" with CRLF. For example,
+                    // "A\tB\t2.5\r\n" becomes "A\tB\t2.5" and then "d,A,B,y\r\n".
+                    Line = Line.Remove(Line.Length - 2);
                     char L = Sep[0];
                     wyr1 = Line.Split(new char[] { L });
                     IDD = wyr1[0]; EAN = wyr1[1];

@@ -143,7 +143,7 @@ namespace Tests
                 {
                     Assert.True(i < 300, Name + " did not end");
                     Process x = Process.Start(new ProcessStartInfo("xdotool", "search --onlyvisible --name TELNELIX windowfocus --sync key Return") { UseShellExecute = false });
-                    x.WaitForExit();
+                    if (!x.WaitForExit(5000)) x.Kill();
                 }
         }
 

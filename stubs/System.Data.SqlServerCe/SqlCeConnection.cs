@@ -18,10 +18,15 @@ namespace System.Data.SqlServerCe
         }
 
         // "Data Source = x.sdf" names the file; SQL Server Compact does not create a missing one.
-        internal static string ToSqlite(string ConnectionString)
+        internal static string FileName(string ConnectionString)
         {
             string[] wyr = ConnectionString.Split('=');
-            return "Data Source=" + wyr[wyr.Length - 1].Trim() + ";FailIfMissing=True";
+            return wyr[wyr.Length - 1].Trim();
+        }
+
+        internal static string ToSqlite(string ConnectionString)
+        {
+            return "Data Source=" + FileName(ConnectionString) + ";FailIfMissing=True";
         }
 
         public void Open()

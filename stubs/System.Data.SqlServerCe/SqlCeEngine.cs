@@ -36,8 +36,7 @@ namespace System.Data.SqlServerCe
         // Writes a compacted copy of the database to the file that the target names.
         public void Compact(string Destination)
         {
-            string[] wyr = Destination.Split('=');
-            Run(ConnectionString, "vacuum into '" + wyr[wyr.Length - 1].Trim().Replace("'", "''") + "'");
+            Run(ConnectionString, "vacuum into '" + SqlCeConnection.FileName(Destination).Replace("'", "''") + "'");
         }
 
         // Checks the file; damage is reported, not mended.

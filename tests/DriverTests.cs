@@ -88,9 +88,9 @@ namespace Tests
             {
                 w.Marker("kody.start");
                 w.Sql("insert into kody values ('2912345678901', 3.25, 4.5, 1); insert into kody values ('5901234567890', 2, 1.2, 2);"
-                    + "update konfig set cena_w_kodach = 1, prefiks = '29', dl_kodu = 7, sufiks = '0'");
+                    + "insert into kody values ('2', 1, 1, 3); update konfig set cena_w_kodach = 1, prefiks = '29', dl_kodu = 7, sufiks = '0'");
                 Assert.Equal(new[] { "Baza kodów wczytana. Czy skasować bazę kodów w terminalu?" }, w.Run("ciph8000", "/i"));
-                Assert.Equal("29123450\t3.25\t4.5\r\n5901234567890\t2\t1.2\r\n", w.Read("kody.txt"));
+                Assert.Equal("29123450\t3.25\t4.5\r\n5901234567890\t2\t1.2\r\n2\t1\t1\r\n", w.Read("kody.txt"));
                 Assert.Empty(w.Rows("select * from kody"));
                 Assert.False(File.Exists(w.Device("kody.start")));
                 Assert.True(File.Exists(w.Device("kody.end")));

@@ -108,10 +108,16 @@ namespace Tests
         }
 
         [Fact]
-        public void NoTerminal_ShowsActiveSyncMessageAndCloses()
+        public void Errors_ShowTheirMessagesAndClose()
         {
             using (Work w = new Work(false))
                 Assert.StartsWith("Sprawdź, czy ActiveSync jest włączony", Assert.Single(w.Run("Install")));
+            using (Work w = Installer())
+            {
+                File.Delete(w.Path(Cabs[1]));
+                Assert.StartsWith("Błąd kopiowania plików CAB! (", Assert.Single(w.Run("Install")));
+                Assert.False(File.Exists(w.Path("device/Backup/Cabfiles/" + Cabs[2])));
+            }
         }
     }
 }

@@ -502,7 +502,7 @@ namespace ciph8000
                             // the code is cut to the length in column 41 and the text in column 46
                             // is appended. For example, with prefix "29", length 7 and suffix "0",
                             // "2912345678901" becomes "29123450".
-                            if (DR[39].ToString().Trim() != "" && DR[39].ToString().Trim() == Ean1.Substring(0, DR[39].ToString().Trim().Length))
+                            if (DR[39].ToString().Trim() != "" && Ean1.Length >= DR[39].ToString().Trim().Length && DR[39].ToString().Trim() == Ean1.Substring(0, DR[39].ToString().Trim().Length))
                             {
                                 if (Ean1.Trim().Length > DR.GetInt32(41)) Ean1 = Ean1.Trim().Substring(0, DR.GetInt32(41));
                                 Ean1 = Ean1 + DR[46].ToString().Trim();

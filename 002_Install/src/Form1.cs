@@ -19,6 +19,7 @@ namespace Install
         private Thread T;
         private RAPI R;
         private bool CopyEnd;
+        private Exception CopyError;
 
         private IContainer components = null;
 
@@ -139,10 +140,12 @@ namespace Install
 
         void ThreadProc()
         {
-            // CopyEnd is written by this thread and polled by the UI loop; it must be reset before
-            // the copy starts, or a stale true from the previous file ends the wait at once.
-            CopyEnd = false;
-            R.CopyFileToDevice(F, Path + F, true);
+            // A failed copy is handed to the UI loop, which throws it on its own thread.
+            try
+            {
+                R.CopyFileToDevice(F, Path + F, true);
+            }
+            catch (Exception E) { CopyError = E; }
             CopyEnd = true;
         }
 
@@ -160,6 +163,9 @@ namespace Install
               LPercent.Text = "Krok: " + Convert.ToString(k1) + "/" + Convert.ToString(K);
               LCopyFile.Text = "Kopiowanie pliku: " + FileName;
 
+              // CopyEnd is written by the copy thread and polled by the UI loop; it is reset before
+              // the thread starts, or a stale true from the previous file ends the wait at once.
+              CopyEnd = false;
               T = new Thread(ThreadProc);
               T.IsBackground = true;  
               T.Start();
@@ -191,6 +197,7 @@ namespace Install
                       if (CopyEnd)
                       {
                           T.Abort();
+                          if (CopyError != null) throw CopyError;
                           break;
                       }
                   }
@@ -274,6 +281,7 @@ namespace Install
 
             catch (Exception E) {
                 MessageBox.Show("Błąd kopiowania plików CAB! (" + E.Message + ")");
+                R.Disconnect();
                 Close();
                 return;
             }

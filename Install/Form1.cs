@@ -154,13 +154,13 @@ namespace Install
         /// Copies one file from the working directory into Path on the device, blocking the caller
         /// until the copy ends or the user confirms cancelling.
         /// </summary>
-        private void CopyFile(string FileName, string Label, int Size, int k1, int K) {
+        private void CopyFile(string FileName, string Label, int Percent, int Krok, int IloscKrok) {
 
               // After the user chose to stop, no further file is copied.
               if (Break) return;
               F = FileName;
-              LComment.Text = "Krok: " + Convert.ToString(k1) +"/"+Convert.ToString(K)+" - " + Label;
-              LPercent.Text = "Krok: " + Convert.ToString(k1) + "/" + Convert.ToString(K);
+              LComment.Text = "Krok: " + Convert.ToString(Krok) +"/"+Convert.ToString(IloscKrok)+" - " + Label;
+              LPercent.Text = "Krok: " + Convert.ToString(Krok) + "/" + Convert.ToString(IloscKrok);
               LCopyFile.Text = "Kopiowanie pliku: " + FileName;
 
               // CopyEnd is written by the copy thread and polled by the UI loop; it is reset before
@@ -202,10 +202,10 @@ namespace Install
                       }
                   }
               }
-              // Size is the cumulative overall percentage after this step, not the file size; only
-              // the last step passes 100, which switches the labels to the finished state.
-              this.progressBar2.Value = Size;
-              if (Size == 100)
+              // Percent is the cumulative overall percentage after this step; only the last step
+              // passes 100, which switches the labels to the finished state.
+              this.progressBar2.Value = Percent;
+              if (Percent == 100)
               {
                   LComment.Text = "Kopiowanie zakończone";
                   LPercent.Text = "100%";

@@ -230,9 +230,9 @@ namespace ciph8000
             if (!IsSem)
             {
                 // The message names the device menu option matching the marker being waited for.
-                string siur = FileName.Equals("kody.start") ? "Wyslij kody " : "Wczytaj produkty";
-                string ior = FileName.Equals("kody.start") ? "<Wyślij>" : "<Wczytaj>";
-                MessageBox.Show("Program na kolektorze nie odpowiada, sprawdź czy jesteś w opcji " + siur + " i czy wcisnąłeś klawisz " + ior, "TELNELIX kolektor CE");
+                string Opcja = FileName.Equals("kody.start") ? "Wyslij kody " : "Wczytaj produkty";
+                string Klawisz = FileName.Equals("kody.start") ? "<Wyślij>" : "<Wczytaj>";
+                MessageBox.Show("Program na kolektorze nie odpowiada, sprawdź czy jesteś w opcji " + Opcja + " i czy wcisnąłeś klawisz " + Klawisz, "TELNELIX kolektor CE");
                 return false;
             }
             return true;
@@ -384,19 +384,19 @@ namespace ciph8000
                 // from fields 3 and 4 instead of 2 and 3.
                 if (wyr.Length == 5) Skip = 1;
                 char DS = DecSep[0];
-                string[] string1 = wyr[2 + Skip].Trim().Split(new char[] { DS });
+                string[] tab1 = wyr[2 + Skip].Trim().Split(new char[] { DS });
                 // The decimal part is rejoined with a comma because Convert.ToDecimal parses with
                 // the current culture. That culture must use a comma as its separator for this to
                 // work. For example, with DecSep "." the text "12.50" becomes "12,50". Anything
                 // after a second separator is dropped.
-                string Prize1 = string1.Length == 1 ? string1[0].Trim() : string1[0].Trim() + "," + string1[1].Trim();
-                decimal iPrice1 = Convert.ToDecimal(Prize1);
+                string Price1 = tab1.Length == 1 ? tab1[0].Trim() : tab1[0].Trim() + "," + tab1[1].Trim();
+                decimal iPrice1 = Convert.ToDecimal(Price1);
                 // Returning false means "no error". The row is only skipped, and ID is not
                 // advanced.
                 if (OnlyPlus && iPrice1 <= 0) return false;
-                string[] string2 = wyr[3 + Skip].Trim().Split(new char[] { DS });
-                string Prize2 = string2.Length == 1 ? string2[0].Trim() : string2[0].Trim() + "," + string2[1].Trim();
-                decimal iPrice2 = Convert.ToDecimal(Prize2);
+                string[] tab2 = wyr[3 + Skip].Trim().Split(new char[] { DS });
+                string Price2 = tab2.Length == 1 ? tab2[0].Trim() : tab2[0].Trim() + "," + tab2[1].Trim();
+                decimal iPrice2 = Convert.ToDecimal(Price2);
 
                 // ID is incremented before the insert. A row rejected as a duplicate below still
                 // uses up one number.

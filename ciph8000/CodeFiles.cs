@@ -51,9 +51,7 @@ namespace ciph8000
                 return;
             }
 
-            string[] wyr;
-            string str = Application.ExecutablePath;
-            wyr = str.Split(new char[] { '\\', '/' });
+            string[] wyr = Application.ExecutablePath.Split(new char[] { '\\', '/' });
             // When started as download.exe, a different file layout is used: export or import is
             // chosen by the argument count alone, and separator arguments are ignored.
             if (wyr[wyr.Length - 1] == "download.exe")
@@ -82,23 +80,21 @@ namespace ciph8000
             if (arg.Length > 1)
                 if (arg[1][1] < 48 || arg[1][1] > 57) //ie jest liczba po /
                 {
-                    string str1 = arg[1];
-                    if (str1.Length != 2 && arg[1] != "/test")
+                    if (arg[1].Length != 2 && arg[1] != "/test")
                     {
                         MessageBox.Show("Błędny 2-parametr. Powinien to być separator poprzedzony sleszem np: ciph8000.exe /e /;  (dymyślnie jest TAB)", Title);
                         return;
                     }
                     if (arg[1] != "/test") 
-                        Sep = str1.Substring(1, 1);
+                        Sep = arg[1].Substring(1, 1);
                 }
 
             // A third argument "/x" with a non-digit second character sets the decimal separator
             // used in files.
             if (arg.Length > 2)
             {
-                string str1 = arg[2];
-                if (str1[1] < 48 || str1[1] > 57)
-                    DecSep = str1.Substring(1, 1);
+                if (arg[2][1] < 48 || arg[2][1] > 57)
+                    DecSep = arg[2].Substring(1, 1);
             }
 
             // Only /e or /i in either case starts a transfer. Any other first argument does
@@ -968,8 +964,7 @@ namespace ciph8000
                     // kept, and they are rebuilt as "d,<first>,<second>,y" with CRLF. For example,
                     // "A\tB\t2.5\r\n" becomes "A\tB\t2.5" and then "d,A,B,y\r\n".
                     Line = Line.Remove(Line.Length - 2);
-                    char L = Sep[0];
-                    wyr1 = Line.Split(new char[] { L });
+                    wyr1 = Line.Split(new char[] { Sep[0] });
                     IDD = wyr1[0]; EAN = wyr1[1];
                     Line = "d," + IDD + "," + EAN + ",y\r\n";
                 }
@@ -1147,8 +1142,7 @@ namespace ciph8000
 
         private void MsgErr(string Msg)
         {
-            string str = Application.ExecutablePath;
-            string[] wyr = str.Split(new char[] { '\\', '/' });
+            string[] wyr = Application.ExecutablePath.Split(new char[] { '\\', '/' });
             string name = wyr[wyr.Length - 1];
 
             if (IfVistaWin7())
